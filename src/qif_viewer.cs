@@ -330,8 +330,8 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void Form1_Resize(object sender, EventArgs e)
         {
-            this.dataGridView1.Width = Form.ActiveForm.Width - 20;
-            this.dataGridView1.Height = Form.ActiveForm.Height - 100;
+            this.dataGridView1.Width = this.Width - 20;
+            this.dataGridView1.Height = this.Height - 100;
         }
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
