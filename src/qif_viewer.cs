@@ -155,7 +155,7 @@ namespace WindowsFormsApplication1
     }
 
 
-    public class PellelixQIFviewer : Form
+    public class PellelixQIFviewer : Form, IQIFViewerView
     {
         private System.ComponentModel.IContainer components = null;
         private DataGridView dataGridView1;
@@ -173,10 +173,14 @@ namespace WindowsFormsApplication1
         /// </summary>
         private Dictionary<string, int> cols = new Dictionary<string, int>();
 
+        private QIFViewerPresenter presenter = new QIFViewerPresenter();
+
         public PellelixQIFviewer()
         {
             InitializeComponent();
-            reset_grid();
+            // OnViewReady resets the grid through SetData(null).
+            presenter.View = this;
+            presenter.OnViewReady();
         }
         /// <summary>
         /// Leaves one hidden placeholder column at index 0, so added columns start at index 1 and
@@ -291,37 +295,39 @@ namespace WindowsFormsApplication1
 
             if (openFileDialog1.ShowDialog() != DialogResult.Cancel)
             {
-                // Clears the previous file's rows, columns and name map before reading the new
-                // file.
-                this.reset_grid();
-                using (StreamReader sr = File.OpenText(openFileDialog1.FileName))
-                {
-                    // -1 means no record is open, and the next non-empty field line starts a new
-                    // grid row.
-                    int currentRow = -1;
-                    string input;
-                    input = sr.ReadLine();
-                    // Drops the first character of the header line and keeps the rest as the
-                    // account type shown in the label.
-                    this.typeLabel.Text = input.Substring(1);
-                    while ((input = sr.ReadLine()) != null)
-                    {
-                        if (input.Equals("^"))
-                        {
-                            currentRow = -1;
-                        }
-                        else if (input.Length > 0)
-                        {
-                            if (currentRow == -1)
-                                currentRow = dataGridView1.Rows.Add();
-
-                            addToRow(currentRow, input);
-                        }
-                    }
-                }
-                // Columns are sized after every row is added, so the widths fit all loaded values.
-                dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+                presenter.LoadFile(openFileDialog1.FileName);
             }
+        }
+
+        public void SetData(System.Data.DataTable qifData)
+        {
+            // Clears the previous file's rows, columns and name map before reading the new
+            // file.
+            this.reset_grid();
+            if (qifData == null)
+            {
+                this.typeLabel.Text = "No File Loaded";
+                return;
+            }
+            this.typeLabel.Text = "Type:" + qifData.TableName;
+            foreach (System.Data.DataColumn column in qifData.Columns)
+            {
+                dataGridView1.Columns.Add(column.ColumnName, column.ColumnName);
+            }
+            foreach (System.Data.DataRow row in qifData.Rows)
+            {
+                // Index 0 of the grid row is the hidden placeholder column.
+                object[] values = new object[row.ItemArray.Length + 1];
+                row.ItemArray.CopyTo(values, 1);
+                dataGridView1.Rows.Add(values);
+            }
+            // Columns are sized after every row is added, so the widths fit all loaded values.
+            dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+        }
+
+        public void ShowMessage(string message)
+        {
+            MessageBox.Show(message, "Kim's QIF Viewer");
         }
 
         /// <summary>
