@@ -317,8 +317,9 @@ namespace WindowsFormsApplication1
             foreach (System.Data.DataRow row in qifData.Rows)
             {
                 // Index 0 of the grid row is the hidden placeholder column.
-                object[] values = new object[row.ItemArray.Length + 1];
-                row.ItemArray.CopyTo(values, 1);
+                object[] items = row.ItemArray;
+                object[] values = new object[items.Length + 1];
+                items.CopyTo(values, 1);
                 dataGridView1.Rows.Add(values);
             }
             // Columns are sized after every row is added, so the widths fit all loaded values.
